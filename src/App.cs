@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Quaronix.Flex.GameModes;
-using Quaronix.Flex.Input;
 using Quaronix.Flex.Menu;
 using Quaronix.Flex.Performance;
 using Microsoft.Xna.Framework;
@@ -37,11 +36,11 @@ namespace Quaronix.Flex
         public static App Instance { get; private set; }
 
         // ReSharper disable once UnusedMember.Global
-        public List<Input.Input> Inputs { get; private set; }
+        public List<Input> Inputs { get; private set; }
         /// <summary>
         /// Inputs is null until storage is ready, so reading this earlier throws.
         /// </summary>
-        public IEnumerable<Input.Input> ActiveInputs { get { return Inputs.Where(input => input.IsActivated); } } 
+        public IEnumerable<Input> ActiveInputs { get { return Inputs.Where(input => input.IsActivated); } } 
         public SoundManager Sound { get; private set; }
 
         /// <summary>
@@ -204,13 +203,13 @@ namespace Quaronix.Flex
 
         private void SetupInputs(Storage storage)
         {
-            Inputs = new List<Input.Input>();
+            Inputs = new List<Input>();
             // Gamepads for players one to four come first, then the single keyboard.
             for (PlayerIndex player = PlayerIndex.One; player <= PlayerIndex.Four; player++)
             {
-                Inputs.Add(Input.Input.CreateGamepad(MenuSettings, player));
+                Inputs.Add(Input.CreateGamepad(MenuSettings, player));
             }
-            Inputs.Add(Input.Input.CreateKeyboard(MenuSettings, storage));
+            Inputs.Add(Input.CreateKeyboard(MenuSettings, storage));
         }
 
         protected override void UnloadContent()

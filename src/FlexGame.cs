@@ -1,5 +1,4 @@
 using Quaronix.Flex;
-using Quaronix.XboxAdditions.Game.Scenes;
 using Quaronix.Flex.GameModes;
 using Quaronix.Flex.Menu;
 using Microsoft.Xna.Framework;

@@ -13,7 +13,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 namespace Quaronix.Flex
 {
-	using Quaronix.XboxAdditions;
+	using System;
 
 	public abstract class Input
 	{

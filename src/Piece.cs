@@ -11,7 +11,7 @@ namespace Quaronix.Flex
 	/// </summary>
 	public abstract class Piece : IEnumeratable<PositionedItem<Block>>, IEquatable<Piece>
 	{
-		public abstract void Draw(SpriteBatch batch, Point gridPoint, Board board, bool shade);
+		public abstract void Draw(SpriteBatch batch, Point gridPoint, Board board, bool shade = false);
         public abstract void Rotate(GameAction button);
         public abstract void Flip();
         public abstract Int32 Id { get; }

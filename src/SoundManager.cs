@@ -61,7 +61,7 @@ namespace Quaronix.Flex
                         librarySongs = library.Songs;
                         libraryIndex = 0;
                         // An empty library pauses instead of playing.
-                        if (librarySongs.Count > 0)
+                        if (librarySongs != null && librarySongs.Count > 0)
                         {
                             MediaPlayer.Volume = 1.0f;
                             MediaPlayer.Play(librarySongs);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Quaronix.Flex.Input;
-using Quaronix.XboxAdditions;
+using System;
+using static Quaronix.Flex.Input;
 using Microsoft.Xna.Framework;
 
 namespace Quaronix.Flex

@@ -210,7 +210,7 @@ namespace Quaronix.Flex.GameModes
 		/// </summary>
 		public static int NewValue(int oldValue, bool isPositive, int minimum, int maximum, int interval)
 		{
-			int changedValue = Math.Min(Math.Max(oldValue + (interval * (isPositive ? 1 : -1)), minimum), maximum);
+			int changedValue = System.Math.Min(System.Math.Max(oldValue + (interval * (isPositive ? 1 : -1)), minimum), maximum);
 			
 			if (changedValue == oldValue)
 			{

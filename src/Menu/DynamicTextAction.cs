@@ -13,6 +13,11 @@ namespace Quaronix.Flex.Menu
             this.displayValue = displayValue;
         }
 
+        public DynamicTextAction(string category, Func<string> displayValue, Action action, string description) : base(category, action, description)
+        {
+            this.displayValue = displayValue;
+        }
+
         Func<string> displayValue;
 
         /// <summary>

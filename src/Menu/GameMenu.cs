@@ -5,7 +5,7 @@ using Quaronix.Flex.GameModes;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using Quaronix.Flex.GameModes.SaveLoadSettings;
+using static Quaronix.Flex.GameModes.SaveLoadSettings;
 using Quaronix.Flex.Levels;
 
 namespace Quaronix.Flex.Menu

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
-using Quaronix.XboxAdditions;
+using System;
 
 namespace Quaronix.Flex.Menu
 {

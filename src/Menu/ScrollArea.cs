@@ -41,7 +41,7 @@ namespace Quaronix.Flex.Menu
 
 		public void Scroll(float amount)
 		{
-			if (Math.Abs(amount) > 0.01)
+			if (System.Math.Abs(amount) > 0.01)
 			{
 				// Positive amounts scroll up: 1 unit moves the content 5 pixels.
 				SafeSetOffset(scrollOffset - 5 * amount);

@@ -15,7 +15,7 @@ namespace Quaronix.Flex.Menu
             this.MenuIcon = menuIcon;
         }
 
-		protected TextAction(string category, string displayValue, Action action, string description)
+		public TextAction(string category, string displayValue, Action action, string description)
 		{
 			this.DisplayValue = displayValue;
 			this.Category = category;
