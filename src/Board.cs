@@ -298,12 +298,13 @@ namespace Quaronix.Flex
 			Rectangle ominoBoundaries = omino.GetBoundaries();
 
 			int amountToMoveX;
-			// The + 1 keeps the random start below the last column that would still fit. For
-			// example, a width of 10 and a piece 3 wide give 6, so the centred offset is 3.
+			// The + 1 makes this the last offset that still fits, since a boundary width is one less
+			// than the columns it spans. For example, a width of 10 and a piece 3 wide give 7, so
+			// the random start is 0 to 7 and the centred offset is 3.
 			int maximumFallWidth = size.X - (ominoBoundaries.Width + 1);
 			if (CurrentPieceManager.settings.RandomStartPosition && maximumFallWidth > 0)
 			{
-				amountToMoveX = ((Randomizer.Random(maximumFallWidth))) - ominoBoundaries.Left;
+				amountToMoveX = ((Randomizer.Random(maximumFallWidth + 1))) - ominoBoundaries.Left;
 			}
 			else
 			{
@@ -614,6 +615,9 @@ namespace Quaronix.Flex
 							throw new NotImplementedException (string.Format ("the action {0} has not been implemented in Board.Actions()", action));
 						case GameAction.Pause:
 						case GameAction.Menu:
+						case GameAction.Help:
+						case GameAction.ScrollUp:
+						case GameAction.ScrollDown:
 							break;
 					}
 				}

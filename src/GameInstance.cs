@@ -128,12 +128,11 @@ namespace Quaronix.Flex
 				Dictionary<Microsoft.Xna.Framework.PlayerIndex, Input.InputState> inputStates = new Dictionary<Microsoft.Xna.Framework.PlayerIndex, Input.InputState>();
 				foreach (Input input in App.Instance.ActiveInputs)
 				{
-					// A true result from UpdateState pauses the game and stops gathering input for
-					// the remaining players this frame.
+					// A true result from UpdateState pauses the game at once, before any board acts
+					// this frame.
 					if (input.UpdateState())
 					{
-						mode = GameMode.Paused;
-						break;
+						return GameMode.Paused;
 					}
 
 					Input.InputState state = input.CalculateInputState(gameTime);
@@ -148,8 +147,7 @@ namespace Quaronix.Flex
 				{
 					foreach (Board board in boards)
 					{
-						// Each board overwrites mode, so only the last board's result is kept,
-						// replacing any pause set above.
+						// Each board overwrites mode, so only the last board's result is kept.
 						mode = board.ProcessInputState(inputState);
 					}
 				}

@@ -155,7 +155,7 @@ namespace Quaronix.Flex
 
             for (int stop = 0; stop < 1; stop++)
             {
-                if (board.Settings.Fall == FallStyle.RemoveWholeLine)
+                if (board.Settings.Fall == FallStyle.PiecesFall)
                 {
                     if (glueDrawMode && !winter)
                     {
