@@ -129,6 +129,7 @@ namespace Quaronix.Flex.Tests
             Menu.Reset(Content.Storage);
             Keyboard.IsActivated = true;
             Set(Flex, "_mode", GameMode.Menu);
+            Frame(20);
         }
 
         /// <summary>
@@ -177,6 +178,7 @@ namespace Quaronix.Flex.Tests
         {
             Keyboard.IsActivated = true;
             Flex.StartGame(settings);
+            Frame(20);
             Assert.Equal(GameMode.Game, Press(Keys.LeftControl));
         }
 
