@@ -160,15 +160,18 @@ namespace Quaronix.Flex.Tests
         /// </summary>
         protected GameMode Choose(string text, Keys key = Keys.LeftControl)
         {
-            Navigator.SelectedIndex = Get<List<MenuEntry>>(Navigator, "menuEntries")
-                .First(entry => !entry.IsCategory && entry.MenuItem.DisplayValue.StartsWith(text)).Index;
+            Navigator.SelectedIndex = Entry(text).Index;
             return Press(key);
         }
 
         protected IMenuItem Item(string text)
         {
-            return Get<List<MenuEntry>>(Navigator, "menuEntries")
-                .First(entry => !entry.IsCategory && entry.MenuItem.DisplayValue.StartsWith(text)).MenuItem;
+            return Entry(text).MenuItem;
+        }
+
+        private MenuEntry Entry(string text)
+        {
+            return Get<List<MenuEntry>>(Navigator, "menuEntries").First(entry => !entry.IsCategory && entry.MenuItem.DisplayValue.StartsWith(text));
         }
 
         /// <summary>
@@ -180,6 +183,46 @@ namespace Quaronix.Flex.Tests
             Flex.StartGame(settings);
             Frame(20);
             Assert.Equal(GameMode.Game, Press(Keys.LeftControl));
+        }
+
+        /// <summary>
+        /// A small board where one piece of one kind, unturned and of one colour, falls every 10 ms
+        /// onto the given pieces; the game ends after that piece.
+        /// </summary>
+        protected static GameSettings Small(int width, int height, Template template, params PositionedPiece[] startPieces)
+        {
+            return new GameSettings
+            {
+                BoardSize = new Point(width, height),
+                PiecesToUse = Pieces.Custom,
+                CustomDropPieces = new[] { template },
+                RandomFlipAndRotate = false,
+                EasterEggs = false,
+                NumberOfColors = 1,
+                MaximumDropPieces = 1,
+                BaseDropSpeed = TimeSpan.FromMilliseconds(10),
+                StartPieces = startPieces,
+            };
+        }
+
+        /// <summary>
+        /// As Small, with pieces that fall once and then wait an hour, and no end to them.
+        /// </summary>
+        protected static GameSettings Still(int width, int height, Template template)
+        {
+            GameSettings settings = Small(width, height, template);
+            settings.BaseDropSpeed = TimeSpan.FromHours(1);
+            settings.MaximumDropPieces = 0;
+            return settings;
+        }
+
+        protected GameMode PlayUntilEnded()
+        {
+            for (int frame = 0; frame < 200 && Mode != GameMode.Ended; frame++)
+            {
+                Frame(20);
+            }
+            return Mode;
         }
 
         protected PositionedPiece ActivePiece { get { return Get<PositionedPiece>(Board, "activePiece"); } }

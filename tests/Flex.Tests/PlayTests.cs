@@ -13,43 +13,6 @@ namespace Quaronix.Flex.Tests
 
         private static readonly Template LTetromino = new OminoGenerator.Tetromino(new GameSettings())["L Tetromino"];
 
-        /// <summary>
-        /// One kind of piece, never turned at random, that falls once and then waits an hour.
-        /// </summary>
-        private static GameSettings Still(Template template)
-        {
-            return new GameSettings
-            {
-                PiecesToUse = Pieces.Custom,
-                CustomDropPieces = new[] { template },
-                RandomFlipAndRotate = false,
-                EasterEggs = false,
-                BaseDropSpeed = TimeSpan.FromHours(1),
-            };
-        }
-
-        /// <summary>
-        /// A small board that drops one piece of this kind onto the given pieces, quickly.
-        /// </summary>
-        private static GameSettings Small(int width, int height, Template template, params PositionedPiece[] startPieces)
-        {
-            GameSettings settings = Still(template);
-            settings.BoardSize = new Point(width, height);
-            settings.BaseDropSpeed = TimeSpan.FromMilliseconds(10);
-            settings.MaximumDropPieces = 1;
-            settings.StartPieces = startPieces;
-            return settings;
-        }
-
-        private GameMode PlayUntilEnded()
-        {
-            for (int frame = 0; frame < 200 && Mode != GameMode.Ended; frame++)
-            {
-                Frame(20);
-            }
-            return Mode;
-        }
-
         private void Act(Input.InputState state)
         {
             Board.ProcessInputState(state);
@@ -70,7 +33,7 @@ namespace Quaronix.Flex.Tests
         {
             Run(() =>
             {
-                Play(Still(LTetromino));
+                Play(Still(10, 18, LTetromino));
                 Frame(20);
                 Point start = ActivePiece.Location;
                 string[] cells = Cells(new[] { ActivePiece });
@@ -94,7 +57,7 @@ namespace Quaronix.Flex.Tests
                 Act(Stick(GameActionCartesian.FastMove, Vector2.Zero));
                 Act(Stick(GameActionCartesian.RotationPosition, new Vector2(1, 0)));
                 Press(Keys.LeftControl);
-                Assert.NotEqual(turned.Select(cell => cell), Cells(new[] { ActivePiece }).Select(cell => cell));
+                Assert.NotEqual(turned, Cells(new[] { ActivePiece }));
                 Press(Keys.LeftAlt);
                 Act(Stick(GameActionCartesian.RotationPosition, Vector2.Zero));
 
@@ -181,7 +144,7 @@ namespace Quaronix.Flex.Tests
         {
             Run(() =>
             {
-                Play(Still(LTetromino));
+                Play(Still(10, 18, LTetromino));
                 Assert.Equal(GameMode.Paused, Press(Keys.P));
                 Assert.Equal(GameMode.Help, Press(Keys.Space));
                 Assert.Equal(GameMode.Paused, Press(Keys.Left));
@@ -201,8 +164,7 @@ namespace Quaronix.Flex.Tests
         {
             Run(() =>
             {
-                GameSettings settings = Still(Monomino);
-                settings.BoardSize = new Point(3, 18);
+                GameSettings settings = Still(3, 18, Monomino);
                 settings.High = 2;
                 Play(settings);
                 Assert.Equal(GameMode.Message, Press(Keys.Left));

@@ -14,22 +14,6 @@ namespace Quaronix.Flex.Tests
     {
         public RulesTests(GameFixture fixture) : base(fixture) { }
 
-        private static GameSettings Small(int width, int height, Template template, params PositionedPiece[] startPieces)
-        {
-            return new GameSettings
-            {
-                BoardSize = new Point(width, height),
-                PiecesToUse = Pieces.Custom,
-                CustomDropPieces = new[] { template },
-                RandomFlipAndRotate = false,
-                EasterEggs = false,
-                NumberOfColors = 1,
-                MaximumDropPieces = 1,
-                BaseDropSpeed = TimeSpan.FromMilliseconds(10),
-                StartPieces = startPieces,
-            };
-        }
-
         /// <summary>
         /// Drops one monomino into column 1 of a 4 by 4 board and returns the completions counted
         /// and the cells left.
@@ -40,10 +24,7 @@ namespace Quaronix.Flex.Tests
             settings.Complete = style;
             settings.CompleteCount = count;
             Play(settings);
-            for (int frame = 0; frame < 100 && Mode != GameMode.Ended; frame++)
-            {
-                Frame(20);
-            }
+            PlayUntilEnded();
             return Tuple.Create(Get<Sidebar>(Board, "sidebar").Completes, Cells(Landed));
         }
 
@@ -231,8 +212,7 @@ namespace Quaronix.Flex.Tests
 
                 foreach (bool wallKick in new[] { true, false })
                 {
-                    GameSettings settings = Small(6, 10, new OminoGenerator.Tetromino(new GameSettings())["Straight Tetromino"]);
-                    settings.BaseDropSpeed = TimeSpan.FromHours(1);
+                    GameSettings settings = Still(6, 10, new OminoGenerator.Tetromino(new GameSettings())["Straight Tetromino"]);
                     settings.WallKick = wallKick;
                     Play(settings);
                     for (int step = 0; step < 4; step++)
@@ -257,8 +237,9 @@ namespace Quaronix.Flex.Tests
             Assert.False(off.ShouldDoValentinesDay() || off.ShouldDoWinter() || off.ShouldDoEaster());
             Run(() =>
             {
-                Assert.Equal("F", new OminoGenerator(new GameSettings { PiecesToUse = Pieces.None, NextPiece = PiecePattern.SequentialLoop }, Content).Next().ToString().Split(' ').Last());
-                Assert.Equal(1, new OminoGenerator(new GameSettings { PiecesToUse = Pieces.None, EasterEggs = false }, Content).Next().Enumerate().Count());
+                Assert.Equal(today.Month == 2 && today.Day == 14 ? "Hexomino" : "F",
+                    new OminoGenerator(new GameSettings { PiecesToUse = Pieces.None, NextPiece = PiecePattern.SequentialLoop }, Content).Next().ToString().Split(' ').Last());
+                Assert.Single(new OminoGenerator(new GameSettings { PiecesToUse = Pieces.None, EasterEggs = false }, Content).Next().Enumerate());
             });
         }
 
@@ -267,9 +248,7 @@ namespace Quaronix.Flex.Tests
         {
             Run(() =>
             {
-                GameSettings settings = Small(2, 10, VerticalDomino);
-                settings.BaseDropSpeed = TimeSpan.FromHours(1);
-                settings.MaximumDropPieces = 0;
+                GameSettings settings = Still(2, 10, VerticalDomino);
                 settings.QuickDrop = QuickDropStyle.Hard;
                 Play(settings);
                 Press(Keys.Space);
@@ -289,9 +268,7 @@ namespace Quaronix.Flex.Tests
         {
             Run(() =>
             {
-                GameSettings settings = Small(6, 10, Monomino);
-                settings.BaseDropSpeed = TimeSpan.FromHours(1);
-                Play(settings);
+                Play(Still(6, 10, Monomino));
                 Assert.Equal(GameMode.Game, Press(Keys.F1));
                 Assert.Equal(GameMode.Game, Press(Keys.PageUp));
                 Assert.Equal(GameMode.Game, Press(Keys.PageDown));

@@ -12,19 +12,12 @@ namespace Quaronix.Flex.Tests
     {
         public SoundTests(GameFixture fixture) : base(fixture) { }
 
-        private GameSettings Game(bool soundEffects, params PositionedPiece[] startPieces)
+        private static GameSettings Game(bool soundEffects, params PositionedPiece[] startPieces)
         {
-            return new GameSettings
-            {
-                BoardSize = new Point(2, 4),
-                PiecesToUse = Pieces.Custom,
-                CustomDropPieces = new[] { VerticalDomino },
-                RandomFlipAndRotate = false,
-                EasterEggs = false,
-                BaseDropSpeed = TimeSpan.FromMilliseconds(10),
-                SoundEffects = soundEffects,
-                StartPieces = startPieces,
-            };
+            GameSettings settings = Small(2, 4, VerticalDomino, startPieces);
+            settings.MaximumDropPieces = 0;
+            settings.SoundEffects = soundEffects;
+            return settings;
         }
 
         /// <summary>
@@ -47,13 +40,7 @@ namespace Quaronix.Flex.Tests
                 Play(Game(true, Piece(1, 5, Monomino), Piece(1, 3, Monomino)));
                 Frame(20);
                 Assert.Contains(Content.ActionEffect, EffectsPlayed(() => Press(Keys.OemTilde)));
-                var played = EffectsPlayed(() =>
-                {
-                    for (int frame = 0; frame < 100 && Mode != GameMode.Ended; frame++)
-                    {
-                        Frame(20);
-                    }
-                });
+                var played = EffectsPlayed(() => PlayUntilEnded());
                 Assert.Contains(Content.LandingEffect, played);
                 Assert.Contains(Content.CompleteEffect, played);
                 Assert.Contains(Content.LoseGameEffect, played);
@@ -62,10 +49,8 @@ namespace Quaronix.Flex.Tests
                 Play(Game(false, Piece(1, 5, Monomino)));
                 Assert.Empty(EffectsPlayed(() =>
                 {
-                    for (int frame = 0; frame < 100 && Mode != GameMode.Ended; frame++)
-                    {
-                        Frame(20, Keys.LeftControl);
-                    }
+                    Press(Keys.OemTilde);
+                    PlayUntilEnded();
                 }));
             });
         }
