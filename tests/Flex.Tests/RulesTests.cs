@@ -254,9 +254,14 @@ namespace Quaronix.Flex.Tests
                 Press(Keys.Space);
                 Frame(20);
                 Assert.Single(Landed);
-                var colors = new Color[App.GraphicsDevice.PresentationParameters.BackBufferWidth * App.GraphicsDevice.PresentationParameters.BackBufferHeight];
-                App.GraphicsDevice.GetBackBufferData(colors);
-                Func<Rectangle, Color> at = rectangle => colors[rectangle.Center.Y * App.GraphicsDevice.PresentationParameters.BackBufferWidth + rectangle.Center.X];
+                int width = App.GraphicsDevice.PresentationParameters.BackBufferWidth;
+                var target = new RenderTarget2D(App.GraphicsDevice, width, App.GraphicsDevice.PresentationParameters.BackBufferHeight);
+                App.GraphicsDevice.SetRenderTarget(target);
+                Flex.Draw();
+                App.GraphicsDevice.SetRenderTarget(null);
+                var colors = new Color[target.Width * target.Height];
+                target.GetData(colors);
+                Func<Rectangle, Color> at = rectangle => colors[rectangle.Center.Y * width + rectangle.Center.X];
                 Point top = new Point(Landed[0].Enumerate().Min(block => block.Location.X), Landed[0].Enumerate().Min(block => block.Location.Y));
                 Assert.Equal(Color.White, at(Board.ValleyRectangleD(new Point(2 * top.X, 2 * top.Y + 1))));
                 Assert.NotEqual(Color.White, at(Board.ValleyRectangleD(new Point(2 * top.X, 2 * top.Y - 1))));
