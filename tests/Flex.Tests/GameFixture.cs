@@ -137,12 +137,20 @@ namespace Quaronix.Flex.Tests
         /// </summary>
         protected GameMode Frame(int milliseconds, params Keys[] keys)
         {
-            typeof(Microsoft.Xna.Framework.Input.Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { keys.ToList() });
+            Hold(keys);
             now += TimeSpan.FromMilliseconds(milliseconds);
             bool quit = Flex.Update(new GameTime(now, TimeSpan.FromMilliseconds(milliseconds)));
             Flex.Draw();
             return quit ? GameMode.Quit : Mode;
+        }
+
+        /// <summary>
+        /// Makes MonoGame's keyboard report just these keys as down.
+        /// </summary>
+        protected static void Hold(params Keys[] keys)
+        {
+            typeof(Microsoft.Xna.Framework.Input.Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { keys.ToList() });
         }
 
         /// <summary>

@@ -120,8 +120,7 @@ namespace Quaronix.Flex.Tests
             {
                 Func<int, Keys[], IEnumerable<GameAction>> at = (milliseconds, keys) =>
                 {
-                    typeof(Microsoft.Xna.Framework.Input.Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static)
-                        .Invoke(null, new object[] { keys.ToList() });
+                    Hold(keys);
                     return Keyboard.CalculateInputState(new GameTime(TimeSpan.FromDays(1) + TimeSpan.FromMilliseconds(milliseconds), TimeSpan.Zero)).Actions;
                 };
                 Assert.Equal(new[] { GameAction.Left }, at(0, new[] { Keys.Left }));
