@@ -22,7 +22,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         None,
         Error,
         Warning,
-        Alert,
     }
 
     public class GuideAlreadyVisibleException : Exception
