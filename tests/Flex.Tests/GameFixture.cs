@@ -271,26 +271,25 @@ namespace Quaronix.Flex.Tests
 
         protected static T Get<T>(object target, string name)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-                if (field != null)
-                {
-                    return (T)field.GetValue(target);
-                }
-            }
-            throw new MissingMemberException(target.GetType().Name, name);
+            return (T)Field(target, name).GetValue(target);
         }
 
         protected static void Set(object target, string name, object value)
+        {
+            Field(target, name).SetValue(target, value);
+        }
+
+        /// <summary>
+        /// The field of that name, private or not, on the target's type or a type it derives from.
+        /// </summary>
+        private static FieldInfo Field(object target, string name)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
                 FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                 if (field != null)
                 {
-                    field.SetValue(target, value);
-                    return;
+                    return field;
                 }
             }
             throw new MissingMemberException(target.GetType().Name, name);
