@@ -159,7 +159,7 @@ namespace Quaronix.Flex
         {
             if (isKeyboard)
             {
-                contentLoader.Text.MiddleText("Keyboard Controls:\r\n\r\n<Arrow Keys> = Move piece\r\n<Ctrl> = Rotate clockwise\r\n<Shift>, <Alt> = Rotate counter clockwise\r\n<Tilde / Backquote>, <Backslash / Pipe> = Flip piece\r\n\r\n<Space Bar> = Quick Drop\r\n<Caps Lock> = Store Piece\r\n\r\n<Enter> = Start / Pause game\r\n<Backspace>, <Escape> = Exit");
+                contentLoader.Text.MiddleText("Keyboard Controls:\r\n\r\n<Arrow Keys> = Move piece\r\n<Ctrl>, <Enter> = Rotate clockwise\r\n<Shift>, <Alt> = Rotate counter clockwise\r\n<Tilde / Backquote>, <Backslash / Pipe> = Flip piece\r\n\r\n<Space Bar> = Quick Drop\r\n<Caps Lock>, <Backspace> = Store Piece\r\n\r\n<P> = Start / Pause game\r\n<Escape> = Exit");
             }
             else
             {
