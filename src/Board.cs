@@ -1275,6 +1275,11 @@ namespace Quaronix.Flex
 					// only when nothing was staged.
 					SetNewPiece(stagedPiece);
 					stagedPiece = null;
+					if (activePiece != null && !CheckNewPieceFits())
+					{
+						this.Lost = true;
+						return false;
+					}
 
 					{
 						var item = this.CurrentPieceManager.Next();

@@ -136,6 +136,12 @@ namespace Quaronix.Flex.Tests
                 Assert.True(Board.Lost);
                 Assert.Equal(new[] { "0,0", "0,1", "0,2" }, Cells(Landed));
                 Assert.Equal(GameMode.Menu, Press(Keys.Escape));
+
+                settings.Stage = StageType.Below;
+                Play(settings);
+                Assert.Equal(GameMode.Ended, PlayUntilEnded());
+                Assert.True(Board.Lost);
+                Assert.Equal(new[] { "0,0", "0,1" }, Cells(Landed));
             });
         }
 
