@@ -56,17 +56,21 @@ namespace Quaronix.Flex
         // passes the value we started with.
         AsyncCallback callback = result =>
         {
-          // This is the part that gets the user's storage container. We'll
-          // need to dispose of this later, which is why it's in a using.
-          using (StorageContainer container = Device.EndOpenContainer(result))
+          try
           {
-            // If the action throws, Set below is never reached and WaitOne would block for good.
-            action(container);
+            // This is the part that gets the user's storage container. We'll
+            // need to dispose of this later, which is why it's in a using.
+            using (StorageContainer container = Device.EndOpenContainer(result))
+            {
+              action(container);
+            }
           }
-
-          // This lets our program know that we're finished, and we can
-          // keep playing now.
-          containerLocker.Set();
+          finally
+          {
+            // This lets our program know that we're finished, and we can
+            // keep playing now, even when the action threw.
+            containerLocker.Set();
+          }
         };
 
         // Do the async call
