@@ -63,8 +63,12 @@ namespace Quaronix.Flex
                 return true;
             }
             // Results are written to the shared caches, so the same dictionaries must be reused
-            // across one pass and cleared between passes.
-            knownPiecesNotBlockedByWall.Add(piece, null);
+            // across one pass and cleared between passes. A false found inside the recursion may
+            // rest on a piece still being checked, so only the outermost call caches it.
+            if (piecesInvestigating.Count == 1)
+            {
+                knownPiecesNotBlockedByWall.Add(piece, null);
+            }
             piecesInvestigating.Remove(piece);
             return false;
         }

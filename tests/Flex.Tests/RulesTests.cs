@@ -166,6 +166,19 @@ namespace Quaronix.Flex.Tests
                 Assert.True(FallDependencyMath.CheckIfPieceBlockedByWall(resting, held, free, new Dictionary<PositionedPiece, object>(), board));
                 Assert.False(FallDependencyMath.CheckIfPieceBlockedByWall(floating, held, free, new Dictionary<PositionedPiece, object>(), board));
                 Assert.Equal(new[] { floor, resting }.OrderBy(p => p.GetHashCode()), held.Keys.OrderBy(p => p.GetHashCode()));
+
+                var interlocked = new Board(Small(3, 6, Monomino), new Rectangle(0, 0, 600, 600), Get<SpriteBatch>(Flex, "spriteBatch"), Content);
+                PositionedPiece onFloor = Piece(0, 5, VerticalDomino);
+                PositionedPiece hook = Piece(0, 2, new Template("Hook", 1, 2, 0, 0, 0, 1, 0, 2));
+                PositionedPiece cup = Piece(1, 3, new Template("Cup", 0, 0, 1, 0, 1, 1, 1, 2, 0, 2));
+                Get<List<PositionedPiece>>(interlocked, "currentBoardPieces").AddRange(new[] { hook, cup, onFloor });
+                held = new Dictionary<PositionedPiece, object>();
+                free = new Dictionary<PositionedPiece, object>();
+                foreach (PositionedPiece piece in new[] { hook, cup })
+                {
+                    Assert.True(FallDependencyMath.CheckIfPieceBlockedByWall(piece, held, free, new Dictionary<PositionedPiece, object>(), interlocked));
+                }
+                Assert.Empty(free);
             });
 
             PositionedPiece a = new PositionedPiece(Point.Zero, null), b = new PositionedPiece(Point.Zero, null), c = new PositionedPiece(Point.Zero, null);
