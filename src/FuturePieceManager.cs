@@ -71,9 +71,11 @@ namespace Quaronix.Flex
         /// <param name="initialPieces"></param>
         public FuturePieceManager(GameSettings settings, ContentLoader content, params Piece[] initialPieces) : this(settings, content)
         {
-            // Runs after the other constructor has already filled the queue, so the upcoming list
-            // was filled before these fixed pieces were set.
-            this.fixedPiecesToDropFirst = new Queue<Piece>(initialPieces);
+            // Runs after the other constructor has already filled the queue, so the pieces queued
+            // there go behind these fixed pieces and the queue is filled again.
+            this.fixedPiecesToDropFirst = new Queue<Piece>(initialPieces.Concat(this.upcoming));
+            this.upcoming.Clear();
+            this.FillQueue();
         }
 
         /// <summary>

@@ -206,6 +206,8 @@ namespace Quaronix.Flex.Tests
                 {
                     Assert.Contains(generator.Next().Enumerate().Count(), new[] { 3, 5 });
                 }
+                Piece first = Piece(0, 0, Monomino).Item;
+                Assert.Same(first, new FuturePieceManager(new GameSettings { EasterEggs = false }, Content, first).Next());
             });
         }
 
