@@ -487,7 +487,7 @@ namespace Quaronix.Flex
             inflate /= diagonal;
             newPosition = Math.Multiply(newPosition, inflate);
 
-            Point newCenter = Portion(boundaries, dCurrentRotationPoint, newPosition);
+            Point newCenter = Portion(boundaries, dDefaultRotationPoint, newPosition);
             RotationPointCalculator calculator = new RotationPointCalculator(settings, this);
             Point result = calculator.DSpecified(newCenter);
             dCurrentRotationPoint = result;

@@ -224,6 +224,15 @@ namespace Quaronix.Flex.Tests
                 straight.Item.Rotate(GameAction.Clockwise);
                 Assert.Equal(new[] { "0,-1", "0,0", "0,1" }, Cells(new[] { straight }));
 
+                Template line = new Template("Line", 0, 0, 1, 0, 2, 0, 3, 0, 4, 0);
+                PositionedPiece once = Piece(0, 0, line), twice = Piece(0, 0, line);
+                once.Item.SetRotationPosition(new Vector2(.5f, 0));
+                twice.Item.SetRotationPosition(new Vector2(.5f, 0));
+                twice.Item.SetRotationPosition(new Vector2(.5f, 0));
+                once.Item.Rotate(GameAction.Clockwise);
+                twice.Item.Rotate(GameAction.Clockwise);
+                Assert.Equal(Cells(new[] { once }), Cells(new[] { twice }));
+
                 foreach (bool wallKick in new[] { true, false })
                 {
                     GameSettings settings = Still(6, 10, new OminoGenerator.Tetromino(new GameSettings())["Straight Tetromino"]);
