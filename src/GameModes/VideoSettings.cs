@@ -19,12 +19,14 @@ namespace Quaronix.Flex.GameModes
         public Boolean FullScreen { get; set; }
         public Boolean TitleBar { get; set; }
         /// <summary>
-        /// Always reads true; setting it with any value pushes FullScreen to the graphics device.
+        /// Always reads true; setting it with any value pushes FullScreen to the graphics device
+        /// and applies it.
         /// </summary>
         [Mode("Graphics Settings", Type = ModeType.CheckBox)]
         public Boolean Apply { get { return true; } set
             {
                 graphics.IsFullScreen = FullScreen;  
+                graphics.ApplyChanges();
             } }
 	}
 }

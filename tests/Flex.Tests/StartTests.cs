@@ -71,6 +71,14 @@ namespace Quaronix.Flex.Tests
                 fixture.App.IsFullScreen = false;
                 Assert.False(fixture.App.RecognisesVideoArg("-fast"));
                 Assert.False(fixture.App.IsFullScreen);
+
+                var video = Get<Quaronix.Flex.GameModes.VideoSettings>(App, "videoSettings");
+                video.FullScreen = false;
+                video.Apply = true;
+                Assert.False(App.GraphicsDevice.PresentationParameters.IsFullScreen);
+                video.FullScreen = true;
+                video.Apply = true;
+                Assert.True(App.GraphicsDevice.PresentationParameters.IsFullScreen);
             });
         }
     }
