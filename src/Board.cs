@@ -947,9 +947,9 @@ namespace Quaronix.Flex
 		private List<IBlockingItem> MovePiece(Point moveAmount, PositionedPiece pieceToMove, Piece[] ignores, bool isShadowPiece)
 		{
 			var preventing = ChangePieceGetPreventing (delegate(PositionedPiece item){ item.Location = Math.Add(item.Location, moveAmount); }, pieceToMove, ignores);
-			// With EasyMove, a successful player move restarts the drop timer. Shadow probes never
-			// do this.
-			if (preventing.Count == 0 && settings.EasyMove && !isShadowPiece)
+			// With EasyMove, a successful player move restarts the drop timer. Shadow probes and
+			// moves of no distance never do this.
+			if (preventing.Count == 0 && moveAmount != Point.Zero && settings.EasyMove && !isShadowPiece)
 				lastFallTime = TimeSpan.MaxValue;
 			return preventing;
 		}
@@ -962,17 +962,17 @@ namespace Quaronix.Flex
 					this.fastMoveAmount = new Vector2(value.X, -value.Y);
 
 					if (!settings.AllowUp)
-						fastMoveAmount.Y = 0;
+						fastMoveAmount.Y = System.Math.Max(fastMoveAmount.Y, 0);
 
 					fastMoveAmount = fastMoveAmount.Multiply(settings.FastMoveMultiplier);
 					// Repeats up to FastMoveMultiplier single-cell steps on each axis. An axis
-					// steps on pass i only while its scaled magnitude is greater than i, so input
+					// steps on pass i only while its scaled magnitude is at least i, so input
 					// below 1 after scaling never moves.
 					for (int i = 1; i <= settings.FastMoveMultiplier; i++)
 					{
-						if (System.Math.Abs(fastMoveAmount.X) > i)
+						if (System.Math.Abs(fastMoveAmount.X) >= i)
 							MovePiece(new Point(System.Math.Sign(fastMoveAmount.X), 0), activePiece, false);
-						if (System.Math.Abs(fastMoveAmount.Y) > i)
+						if (System.Math.Abs(fastMoveAmount.Y) >= i)
 							MovePiece(new Point(0, System.Math.Sign(fastMoveAmount.Y)), activePiece, false);
 					}
 				}

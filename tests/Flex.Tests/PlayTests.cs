@@ -53,7 +53,7 @@ namespace Quaronix.Flex.Tests
                 Assert.Equal(cells, Cells(new[] { ActivePiece }));
 
                 Act(Stick(GameActionCartesian.FastMove, new Vector2(1, 0)));
-                Assert.Equal(start.X + 1, ActivePiece.Location.X);
+                Assert.Equal(start.X + 2, ActivePiece.Location.X);
                 Act(Stick(GameActionCartesian.FastMove, Vector2.Zero));
                 Act(Stick(GameActionCartesian.RotationPosition, new Vector2(1, 0)));
                 Press(Keys.LeftControl);
