@@ -149,8 +149,12 @@ namespace Quaronix.Flex
             {
                 return;
             }
-            // Saves the queue position so the library can resume where it was after the effect.
-            libraryIndex = MediaPlayer.Queue.ActiveSongIndex;
+            // Saves the queue position so the library can resume where it was after the effect. A
+            // second effect keeps the position saved by the first.
+            if (currentSongState != SongState.SongEffect)
+            {
+                libraryIndex = MediaPlayer.Queue.ActiveSongIndex;
+            }
             currentSongState = SongState.SongEffect;
             MediaPlayer.IsRepeating = false;
             MediaPlayer.Volume = 1.0f;
