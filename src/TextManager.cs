@@ -39,9 +39,7 @@ namespace Quaronix.Flex
             var size = Size(bottomText).ToPoint();
             var height = size.Y;
             var bottomRectangle = displayArea;
-            // Leaves out displayArea.Y, unlike the other bottom placements, so this lines up only
-            // when the area starts at the top.
-            bottomRectangle.Y = displayArea.Height - height;
+            bottomRectangle.Y = displayArea.Height - height + displayArea.Y;
             bottomRectangle.Height = height;
 
             // ButtonText is shared, so each call overwrites the text and position of the last one.
