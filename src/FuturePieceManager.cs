@@ -324,8 +324,8 @@ namespace Quaronix.Flex
         /// </summary>
         public void StopSendingRandomPieces()
         {
-            // Only affects pieces made later; pieces already in the upcoming list are still handed
-            // out.
+            // HasPieces turns false at once unless fixed pieces or a fixed order remain, so pieces
+            // already in the upcoming list are not handed out either.
             this.shouldSendMoreRandomPieces = false;
         }
     }
