@@ -145,7 +145,7 @@ namespace Quaronix.Flex
 
 			this.size = settings.BoardSize;
 
-			#region Variable intializations
+			#region Variable initializations
 			switch (settings.Stage)
 			{
 				case StageType.Above:
@@ -220,11 +220,11 @@ namespace Quaronix.Flex
 				boardSafe.Width - requiredSizeX, boardSafe.Height - requiredSizeY
 				);
 
-			int sidebarPartOfBorder = safeBorderSize.Width - Border - Border; 
-			int leftAreaPartOfBorder = safeBorderSize.Height - Border - Border; 
+			int availableSizeX = safeBorderSize.Width - Border - Border; 
+			int availableSizeY = safeBorderSize.Height - Border - Border; 
 
-			double attemptSizeX = (double)sidebarPartOfBorder / (double)size.X;
-			double attemptSizeY = (double)leftAreaPartOfBorder / (double)size.Y;
+			double attemptSizeX = (double)availableSizeX / (double)size.X;
+			double attemptSizeY = (double)availableSizeY / (double)size.Y;
 
 			if (attemptSizeX < attemptSizeY)
 				unitSize = (int)Math.Floor(attemptSizeX / (float)(1 + unitSpacingPortion));
@@ -508,8 +508,8 @@ namespace Quaronix.Flex
 			if (1 == dGridBetweenPoint.X % 2)
 			{
 				Point dGridVerticalPoint = new Point(dGridBetweenPoint.X + 1, dGridBetweenPoint.Y); // Vertical D-Grid point
-				Point regulareGridPoint = DMath.FromD(dGridVerticalPoint);
-				rectangle = GridPointRectangle(regulareGridPoint);
+				Point regularGridPoint = DMath.FromD(dGridVerticalPoint);
+				rectangle = GridPointRectangle(regularGridPoint);
 				rectangle.Offset(new Point(-UnitSpacing, 0));
 				rectangle.Width = this.UnitSpacing; // Width of spacing
 			} else
@@ -736,19 +736,19 @@ namespace Quaronix.Flex
 		/// </summary>
 		private void ManipulatePiece(Func<PositionedPiece, bool> invokee)
 		{
-			PositionedPiece pieceOfMinute = this.activePiece;
+			PositionedPiece pieceToManipulate = this.activePiece;
 
 			bool pieceMustReplace = false;
 			if (this.settings.PreRotate && this.slideAmountLeft > .5 && this.slideAmountRight > .5)
 			{
-				pieceOfMinute = EnsureStaged();
-				if (null != pieceOfMinute)
+				pieceToManipulate = EnsureStaged();
+				if (null != pieceToManipulate)
 					pieceMustReplace = true;
 			}
 
-			if (null != pieceOfMinute)
+			if (null != pieceToManipulate)
 			{
-				bool success = invokee.Invoke(pieceOfMinute);
+				bool success = invokee.Invoke(pieceToManipulate);
 
 				// With EasySpin, a successful spin restarts the drop timer.
 				if (success && settings.EasySpin)
@@ -758,7 +758,7 @@ namespace Quaronix.Flex
 			}
 
 			if (pieceMustReplace)
-				CurrentPieceManager.SetPreviewPiece(0, pieceOfMinute.Item);
+				CurrentPieceManager.SetPreviewPiece(0, pieceToManipulate.Item);
 		}
 
 		/// <summary>
@@ -785,7 +785,7 @@ namespace Quaronix.Flex
 								Point amountToKick = GetMoveAmount (direction).Negate ();
 
 								var proposed = (PositionedPiece)pieceToChange.ShallowClone ();
-								bool isLessThanLine = true;
+								bool blockedBySameWall = true;
 								do {
 									proposed.Location = Math.Add(proposed.Location, amountToKick);
 									var newPreventing = ChangePieceGetPreventing (invokee, proposed);
@@ -797,16 +797,16 @@ namespace Quaronix.Flex
 										return true;
 									}
 
-									isLessThanLine = false; // Just to make sure it doesn't loop forever with no walls.
+									blockedBySameWall = false; // Just to make sure it doesn't loop forever with no walls.
 									foreach (var item in newPreventing)
 									{
 										if (item is BlockingWall && ((BlockingWall)item).Direction == direction)
 										{
-											isLessThanLine = true;
+											blockedBySameWall = true;
 											break;
 										}
 									}
-								} while (isLessThanLine);
+								} while (blockedBySameWall);
 								// The kick away from a side wall did not succeed, so control falls
 								// through to the floor and ceiling case and the change fails.
 								goto case GameAction.Up;
@@ -851,7 +851,7 @@ namespace Quaronix.Flex
 		}
 
 		/// <summary>
-		/// Change piece, and return what prevents the change.  Worqs on a clone before implementing changes.
+		/// Change piece, and return what prevents the change.  Works on a clone before implementing changes.
 		/// </summary>
 		/// <returns>The piece get preventing.</returns>
 		/// <param name="invokee">Invokee.</param>
@@ -1378,7 +1378,7 @@ namespace Quaronix.Flex
 					// by one. somethingFell is never set, so the caller ends falling after this
 					// single pass.
 					for (int row = 0; row < size.Y; row++) {
-						bool rowFull = false;
+						bool rowOccupied = false;
 
 						// Checking if any block in the row is occupied.
 						for (int column = 0; column < size.X; column++) {
@@ -1386,14 +1386,14 @@ namespace Quaronix.Flex
 							
 							if (this.currentBoardPieces.Any(piece => piece.Enumerate().Any(isPositionedBlockOfCurrentLine)))
 							{
-								rowFull = true;
+								rowOccupied = true;
 								break;
 							}
 						}
 						//If it's empty...
-						if (!rowFull) { 
+						if (!rowOccupied) { 
 							foreach (var ominoPair in this.currentBoardPieces) {
-								if (ominoPair.Enumerate().First().Location.Y < row) { // We don't know the higest piece; we just know the way the blocks are drawn we can just check the first one.
+								if (ominoPair.Enumerate().First().Location.Y < row) { // We don't know the highest piece; we just know the way the blocks are drawn we can just check the first one.
 									Point newLocation = new Point(ominoPair.Location.X, ominoPair.Location.Y + 1);
 									ominoPair.Location = newLocation;
 								}
@@ -1456,7 +1456,7 @@ namespace Quaronix.Flex
 		/// </summary>
 		private bool RemoveCompletes()
 		{
-			var wheatbread = new BoardData(this);
+			var boardData = new BoardData(this);
 
 			switch (settings.Complete)
 			{
@@ -1472,7 +1472,7 @@ namespace Quaronix.Flex
 					{
 						bool filled = true;
 						for (int column = 0; column < size.X; column++)
-							if (wheatbread.Data[column, currentLine] == null)
+							if (boardData.Data[column, currentLine] == null)
 							{
 								filled = false;
 								break;
@@ -1484,7 +1484,7 @@ namespace Quaronix.Flex
 							{
 								for (var i = 0; i < counter; i++)
 									for (int column = 0; column < size.X; column++)
-										wheatbread.Data[column, currentLine - i].Remove = true;
+										boardData.Data[column, currentLine - i].Remove = true;
 								this.CompletesIncrement();
 							}
 						}
@@ -1503,8 +1503,8 @@ namespace Quaronix.Flex
 							// goBack counts back from the current cell along the row. The caller
 							// only asks for cells inside the current run, so the index never goes
 							// below zero.
-							Func<int, BoardData.BoardDataItem> getPrevious = (goBack) => wheatbread.Data[currentColumn - goBack, currentRow];
-							CheckStraightConnections(wheatbread.Data[currentColumn, currentRow], getPrevious, ref currentColorIndex, ref currentColorCount);
+							Func<int, BoardData.BoardDataItem> getPrevious = (goBack) => boardData.Data[currentColumn - goBack, currentRow];
+							CheckStraightConnections(boardData.Data[currentColumn, currentRow], getPrevious, ref currentColorIndex, ref currentColorCount);
 						}
 					}
 
@@ -1515,8 +1515,8 @@ namespace Quaronix.Flex
 						int currentColorCount = 0;
 						for (int currentRow = 0; currentRow < this.size.Y; currentRow++)
 						{
-							Func<int, BoardData.BoardDataItem> getPrevious = (goBack) => wheatbread.Data[currentColumn, currentRow - goBack];
-							CheckStraightConnections(wheatbread.Data[currentColumn, currentRow], getPrevious, ref currentColorIndex, ref currentColorCount);
+							Func<int, BoardData.BoardDataItem> getPrevious = (goBack) => boardData.Data[currentColumn, currentRow - goBack];
+							CheckStraightConnections(boardData.Data[currentColumn, currentRow], getPrevious, ref currentColorIndex, ref currentColorCount);
 						}
 					}
 				}break;
@@ -1529,8 +1529,8 @@ namespace Quaronix.Flex
 					{
 						for (int y = 0; y <= size.Y - settings.CompleteCount; y++)
 						{
-							var base1 = wheatbread.Data[x, y];
-							if (base1 != null)
+							var corner = boardData.Data[x, y];
+							if (corner != null)
 							{
 								bool someoneIsntTheSame = false;
 
@@ -1538,8 +1538,8 @@ namespace Quaronix.Flex
 								{
 									for (int b = 0; b < settings.CompleteCount; b++)
 									{
-										var base2 = wheatbread.Data[x + a, y + b];
-										if (base2 == null || base1.ColorIndex != base2.ColorIndex)
+										var cell = boardData.Data[x + a, y + b];
+										if (cell == null || corner.ColorIndex != cell.ColorIndex)
 										{
 											someoneIsntTheSame = true;
 											break;
@@ -1555,7 +1555,7 @@ namespace Quaronix.Flex
 									{
 										for (int b = 0; b < settings.CompleteCount; b++)
 										{
-											wheatbread.Data[x + a, y + b].Remove = true;
+											boardData.Data[x + a, y + b].Remove = true;
 										}
 									}
 									this.CompletesIncrement();
@@ -1572,11 +1572,11 @@ namespace Quaronix.Flex
 
 			bool somethingWasRemoved = false;
 
-			for (int x = 0; x < wheatbread.Data.GetLength(0); x++)
+			for (int x = 0; x < boardData.Data.GetLength(0); x++)
 			{
-				for (int y = 0; y < wheatbread.Data.GetLength(1); y++)
+				for (int y = 0; y < boardData.Data.GetLength(1); y++)
 				{
-					var temp = wheatbread.Data[x, y];
+					var temp = boardData.Data[x, y];
 
 					if (temp != null && temp.Remove)
 					{
