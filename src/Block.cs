@@ -19,10 +19,10 @@ namespace Quaronix.Flex
         /// <summary>
         /// Picks a random colour and keeps its index, so the texture always matches ColorIndex.
         /// </summary>
-        public Block(ColorPalette pallette)
+        public Block(ColorPalette palette)
         {
-            ColorIndex = pallette.RandomColor();
-            texture = pallette.GetTexture(ColorIndex);
+            ColorIndex = palette.RandomColor();
+            texture = palette.GetTexture(ColorIndex);
         }
 
         private Texture2D texture;

@@ -17,14 +17,14 @@ namespace Quaronix.Flex
         /// Static and set once through ContentLoader; Draw uses it for the glue and solid textures,
         /// so it must be assigned before any omino is drawn.
         /// </summary>
-        private static ContentLoader contentloader;
+        private static ContentLoader contentLoader;
         private string name;
         private int id;
         private Quaronix.Flex.GameModes.GameSettings settings;
 
         public static ContentLoader ContentLoader
         {
-            set { contentloader = value; }
+            set { contentLoader = value; }
         }
 
         internal Omino(Quaronix.Flex.GameModes.GameSettings settings, int id, string name, IEnumerable<PositionedItem<Block>> initialBlocks)
@@ -119,17 +119,17 @@ namespace Quaronix.Flex
                         // 113-pixel block gives a strip 26 pixels high and a half-strip of 13.
                         double glueHeight = blockRect.Width / 4.346153846153846;
                         double halfGlue = glueHeight / 2;
-                        batch.Draw(contentloader.Glue, new Rectangle(blockRect.X, (int)(blockRect.Y - halfGlue), blockRect.Width, (int)glueHeight), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
+                        batch.Draw(contentLoader.Glue, new Rectangle(blockRect.X, (int)(blockRect.Y - halfGlue), blockRect.Width, (int)glueHeight), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
                         // Winter mode keeps only the top strip; the other three edges are drawn
                         // only in normal glue mode.
                         if (!winter)
                         {
-                            batch.Draw(contentloader.Glue, new Rectangle(blockRect.X, (int)(blockRect.Bottom - halfGlue), blockRect.Width, (int)glueHeight), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
+                            batch.Draw(contentLoader.Glue, new Rectangle(blockRect.X, (int)(blockRect.Bottom - halfGlue), blockRect.Width, (int)glueHeight), null, Color.White, 0f, Vector2.Zero, SpriteEffects.None, 0.1f);
                             // Rotating by PiOver2 about the top-left corner turns the strip to
                             // point down, so X is shifted right by half a strip to centre it on
                             // the edge.
-                            batch.Draw(contentloader.Glue, new Rectangle((int)(blockRect.X + halfGlue), blockRect.Y, blockRect.Width, (int)glueHeight), null, Color.White, MathHelper.PiOver2, Vector2.Zero, SpriteEffects.None, 0.1f);
-                            batch.Draw(contentloader.Glue, new Rectangle((int)(blockRect.Right + halfGlue), blockRect.Y, blockRect.Width, (int)glueHeight), null, Color.White, MathHelper.PiOver2, Vector2.Zero, SpriteEffects.None, 0.1f);
+                            batch.Draw(contentLoader.Glue, new Rectangle((int)(blockRect.X + halfGlue), blockRect.Y, blockRect.Width, (int)glueHeight), null, Color.White, MathHelper.PiOver2, Vector2.Zero, SpriteEffects.None, 0.1f);
+                            batch.Draw(contentLoader.Glue, new Rectangle((int)(blockRect.Right + halfGlue), blockRect.Y, blockRect.Width, (int)glueHeight), null, Color.White, MathHelper.PiOver2, Vector2.Zero, SpriteEffects.None, 0.1f);
                         }
                     }
 
@@ -188,7 +188,7 @@ namespace Quaronix.Flex
                             }
                             Vector2 origin = Vector2.Zero;
 
-                            batch.Draw(contentloader.Glue, rect, null, Color.White, rotation, origin, SpriteEffects.None, 0);
+                            batch.Draw(contentLoader.Glue, rect, null, Color.White, rotation, origin, SpriteEffects.None, 0);
                         }
                     }
                 }
@@ -207,14 +207,14 @@ namespace Quaronix.Flex
                         Point location = DMath.CenterFromD(dCurrentRotationPoint);
                         Point full = Math.Add(gridPoint, location);
                         Rectangle dr = board.GridPointCenterRectangle(full);
-                        batch.Draw(contentloader.SolidTexture, dr, Color.White);
+                        batch.Draw(contentLoader.SolidTexture, dr, Color.White);
                     }
                     else
                     {
                         Point location = DMath.CornerFromD(dCurrentRotationPoint);
                         Point full = Math.Add(gridPoint, location);
                         Rectangle dr = board.GridPointCornerRectangle(full);
-                        batch.Draw(contentloader.SolidTexture, dr, Color.White);
+                        batch.Draw(contentLoader.SolidTexture, dr, Color.White);
                     }
                 }
             }

@@ -238,7 +238,7 @@ namespace Quaronix.Flex
 
 		GameSettings settings;
 		ContentLoader content;
-		ColorPalette pallette;
+		ColorPalette palette;
 		/// <summary>
 		/// Pieces are generated before the palette exists, which works because Build is not called
 		/// until Next.
@@ -250,7 +250,7 @@ namespace Quaronix.Flex
 
 			GenerateAllPieces(settings.PiecesToUse);
 
-			pallette = new ColorPalette(settings, content);
+			palette = new ColorPalette(settings, content);
 		}
 
 		#endregion
@@ -366,7 +366,7 @@ namespace Quaronix.Flex
 				}
 				else
 				{
-					next = new Block(pallette);
+					next = new Block(palette);
 				}
 				var point = new PositionedItem<Block> (p, next);
 				blocks.Add(point);

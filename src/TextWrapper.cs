@@ -72,21 +72,19 @@ namespace Quaronix.Flex
                 linesToDraw.Add(thisLine.ToString());
             }
 
-            float subtraction = textRectangle.Y;
+            float lineTop = textRectangle.Y;
             foreach (var line in linesToDraw)
             {
-                batch.DrawString(displayFont, line, new Vector2(textRectangle.X, subtraction), color);
-                subtraction += measureSpace.Y;
+                batch.DrawString(displayFont, line, new Vector2(textRectangle.X, lineTop), color);
+                lineTop += measureSpace.Y;
             }
 
             // Height is measured from the top, so an empty text still gives one line's height.
-            var stored = new Rectangle(
+            return new Rectangle(
                 textRectangle.X,
                 textRectangle.Y,
                 textRectangle.Width,
-                (int)(subtraction - textRectangle.Top));
-
-            return stored;
+                (int)(lineTop - textRectangle.Top));
         }
     }
 }

@@ -169,8 +169,8 @@ namespace Quaronix.Flex.GameModes
 						property.SetValue(settings, !(bool)CurrentValue, null);
 						break;
 					case ModeType.TimeSpanMilliseconds:
-						int text = (int)((TimeSpan)CurrentValue).TotalMilliseconds;
-						int newTime = NewValue(text, isPositive);
+						int milliseconds = (int)((TimeSpan)CurrentValue).TotalMilliseconds;
+						int newTime = NewValue(milliseconds, isPositive);
 						property.SetValue(settings, TimeSpan.FromMilliseconds(newTime), null);
 						break;
 					case ModeType.Int32:

@@ -176,7 +176,7 @@ namespace Quaronix.Flex.Levels
                 var pieceSettings = new GameSettings {RandomFlipAndRotate = false};
 
                 var mon = new OminoGenerator.Monomino(pieceSettings);
-                var doMi = new OminoGenerator.Domino(pieceSettings);
+                var dom = new OminoGenerator.Domino(pieceSettings);
                 var tri = new OminoGenerator.Triomino(pieceSettings);
                 var tet = new OminoGenerator.Tetromino(pieceSettings);
                 var pen = new OminoGenerator.Pentomino(pieceSettings);
@@ -214,13 +214,13 @@ namespace Quaronix.Flex.Levels
                                                Build(8, 17, tet["L Tetromino"], 0, true),
                                                Build(4, 19, pen["I Pentomino"], 1, false),
                                                Build(5, 15, tet["L Tetromino"], 2, false),
-                                               Build(5, 17, doMi["Domino"], 0, false),
+                                               Build(5, 17, dom["Domino"], 0, false),
                                                Build(3, 18, mon["Monomino"], 0, false),
                                                Build(1, 18, tet["T Tetromino"], 3, false),
                                                Build(0, 17, hex["Lower-case Y Hexomino"], 2, true),
                                                Build(4, 17, pen["L Pentomino"], 2, true),
                                                Build(2, 16, tri["L Triomino"], 3, false),
-                                               Build(3, 15, doMi["Domino"], 0, false),
+                                               Build(3, 15, dom["Domino"], 0, false),
                                                Build(5, 14, pen["S Pentomino"], 1, false),
                                                Build(1, 14, tet["Z Skew Tetromino"], 1, true),
                                                Build(2, 14, pen["F Pentomino"], 0, true)
@@ -250,7 +250,7 @@ namespace Quaronix.Flex.Levels
                 var pieceSettings = new GameSettings {RandomFlipAndRotate = false};
 
                 var mon = new OminoGenerator.Monomino(pieceSettings);
-                var doMi = new OminoGenerator.Domino(pieceSettings);
+                var dom = new OminoGenerator.Domino(pieceSettings);
                 var tri = new OminoGenerator.Triomino(pieceSettings);
                 var tet = new OminoGenerator.Tetromino(pieceSettings);
                 var pen = new OminoGenerator.Pentomino(pieceSettings);
@@ -298,7 +298,7 @@ namespace Quaronix.Flex.Levels
                                                Build(1, 5, tet["L Tetromino"], 0, false),
                                                Build(2, 6, tri["L Triomino"], 1, false),
                                                Build(4, 6, tri["Straight Triomino"], 0, false),
-                                               Build(3, 4, doMi["Domino"], 1, true)
+                                               Build(3, 4, dom["Domino"], 1, true)
                                            };
 
 

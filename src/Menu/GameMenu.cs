@@ -435,48 +435,48 @@ namespace Quaronix.Flex.Menu
             
             // We aren't supposed to use the mutable settings.
             // The reason being, this is the menu system, it loads it later.
-            GameSettings mixable = new GameSettings();
-            mixable.DisplayBackground = false;
-            mixable.PiecesToUse = Pieces.Name;
-            mixable.Complete = CompleteStyle.Nothing;
+            GameSettings titleSettings = new GameSettings();
+            titleSettings.DisplayBackground = false;
+            titleSettings.PiecesToUse = Pieces.Name;
+            titleSettings.Complete = CompleteStyle.Nothing;
             // A four-wide, twenty-high board, with scoring, previews and storage turned off so
             // only falling pieces are drawn.
-            mixable.BoardSize = new Point(4, 20);
-            mixable.High = 0;
+            titleSettings.BoardSize = new Point(4, 20);
+            titleSettings.High = 0;
             // Pieces come in a fixed order and then stop, so the title boards run out of pieces
             // instead of filling up.
-            mixable.NextPiece = PiecePattern.SequentialStop;
-            mixable.AllowFlip = true;
-            mixable.Stage = StageType.Below;
-            mixable.RandomFlipAndRotate = false;
-            mixable.AllowSlide = false;
-            mixable.PreRotate = false;
-            mixable.ShowScore = false;
-            mixable.ShowObjective = false;
-            mixable.ShowDropShadow = false;
-            mixable.ShowNextPieceOnBoard = false;
-            mixable.PiecesToPreview = 0;
-            mixable.PiecesToStore = 0;
-            mixable.ShowHighest = false;
-            mixable.ShowGridLines = false;
+            titleSettings.NextPiece = PiecePattern.SequentialStop;
+            titleSettings.AllowFlip = true;
+            titleSettings.Stage = StageType.Below;
+            titleSettings.RandomFlipAndRotate = false;
+            titleSettings.AllowSlide = false;
+            titleSettings.PreRotate = false;
+            titleSettings.ShowScore = false;
+            titleSettings.ShowObjective = false;
+            titleSettings.ShowDropShadow = false;
+            titleSettings.ShowNextPieceOnBoard = false;
+            titleSettings.PiecesToPreview = 0;
+            titleSettings.PiecesToStore = 0;
+            titleSettings.ShowHighest = false;
+            titleSettings.ShowGridLines = false;
             // Cleared on each call so a repeated setup does not keep the old boards.
             this.menuBoardList = new List<Board>();
 
             // Copied before DropPieces is turned off, so the shared piece manager keeps handing
             // out pieces while the boards themselves are told not to drop them.
-            GameSettings stacked = new GameSettings();
-            SettingsReflector.Update(stacked, mixable);
+            GameSettings managerSettings = new GameSettings();
+            SettingsReflector.Update(managerSettings, titleSettings);
 
-            mixable.DropPieces = false;
+            titleSettings.DropPieces = false;
             // One manager shared by all four boards, so the boards draw from the same piece
             // sequence and no two get the same piece.
-            FuturePieceManager futureManager = new FuturePieceManager(stacked, this.contentLoader);
+            FuturePieceManager futureManager = new FuturePieceManager(managerSettings, this.contentLoader);
 
             for (int i = 0; i < menuSize; i++)
             {
                 // In box-art mode the boards span the full width; otherwise they use the middle
                 // half.
-                double boxArtMenuPerc = mixable.IsBoxArtMode ? 1 : 0.5;
+                double boxArtMenuPerc = titleSettings.IsBoxArtMode ? 1 : 0.5;
 
                 // With a width of 1280 and not box-art, each slot is 1280 × 0.5 / 4 = 160 pixels.
                 double boardWidth = displayArea.Width * boxArtMenuPerc / menuSize;
@@ -487,7 +487,7 @@ namespace Quaronix.Flex.Menu
                 // Each board is two slots wide (see the width below), so it is shifted half a slot
                 // left to keep it centered on its slot.
                 x -= boardWidth * 1 / 2; // Account for a natural extra
-                int lowerSplit = mixable.IsBoxArtMode ? 25 : 0;
+                int lowerSplit = titleSettings.IsBoxArtMode ? 25 : 0;
 
                 // Top is raised by (1 − 0.33) of the screen height, plus 25 more in box-art mode,
                 // so only the lowest third of each full-height board is visible at the top of the
@@ -496,7 +496,7 @@ namespace Quaronix.Flex.Menu
                     (int)((decimal)displayArea.Top - displayArea.Height * (1 - menuPortion) - lowerSplit),
                     (int)(boardWidth * (2)), displayArea.Height);
 
-                Board board = new Board(mixable, boardRectangle, this.spriteBatch, contentLoader, futureManager);
+                Board board = new Board(titleSettings, boardRectangle, this.spriteBatch, contentLoader, futureManager);
                 this.menuBoardList.Add(board);
             }
         }
