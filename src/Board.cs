@@ -84,7 +84,7 @@ namespace Quaronix.Flex
 
 		private int Padding { get { return (int)(10f * contentLoader.UiScale); } }
 
-		public int UnitSpacing { get { return Math.Ceiling((float)unitSize * unitSpacingPortion); } }
+		public int UnitSpacing { get { return Math.Ceiling(unitSize * unitSpacingPortion); } }
 
 		public int RotationCenterSize { get { return UnitSpacing; } }
 
@@ -223,13 +223,13 @@ namespace Quaronix.Flex
 			int availableSizeX = safeBorderSize.Width - Border - Border; 
 			int availableSizeY = safeBorderSize.Height - Border - Border; 
 
-			double attemptSizeX = (double)availableSizeX / (double)size.X;
-			double attemptSizeY = (double)availableSizeY / (double)size.Y;
+			double attemptSizeX = (double)availableSizeX / size.X;
+			double attemptSizeY = (double)availableSizeY / size.Y;
 
 			if (attemptSizeX < attemptSizeY)
-				unitSize = (int)Math.Floor(attemptSizeX / (float)(1 + unitSpacingPortion));
+				unitSize = Math.Floor(attemptSizeX / (1 + unitSpacingPortion));
 			else
-				unitSize = (int)Math.Floor(attemptSizeY / (float)(1 + unitSpacingPortion));
+				unitSize = Math.Floor(attemptSizeY / (1 + unitSpacingPortion));
 
 			int idealGridSizeX = ((unitSize + UnitSpacing) * size.X) + UnitSpacing;
 			int idealGridSizeY = ((unitSize + UnitSpacing) * size.Y) + UnitSpacing;
@@ -240,8 +240,8 @@ namespace Quaronix.Flex
 			int extraBorderSpaceX = safeBorderSize.Width - idealBorderSizeX;
 			int extraBorderSpaceY = safeBorderSize.Height - idealBorderSizeY;
 
-			boardUpperLeftCorner = Math.Add(boardUpperLeftCorner, new Point((int)extraBorderSpaceX / 2, (int)extraBorderSpaceY / 2));
-			leftSideBarUpperLeftCorner = Math.Add(leftSideBarUpperLeftCorner, new Point((int)extraBorderSpaceX / 2, (int)extraBorderSpaceY / 2));
+			boardUpperLeftCorner = Math.Add(boardUpperLeftCorner, new Point(extraBorderSpaceX / 2, extraBorderSpaceY / 2));
+			leftSideBarUpperLeftCorner = Math.Add(leftSideBarUpperLeftCorner, new Point(extraBorderSpaceX / 2, extraBorderSpaceY / 2));
 			rightSideBarUpperLeftCorner = Math.Add(boardUpperLeftCorner, new Point(idealBorderSizeX + Margin, 0));
 
 
@@ -304,7 +304,7 @@ namespace Quaronix.Flex
 			int maximumFallWidth = size.X - (ominoBoundaries.Width + 1);
 			if (CurrentPieceManager.settings.RandomStartPosition && maximumFallWidth > 0)
 			{
-				amountToMoveX = ((Randomizer.Random(maximumFallWidth + 1))) - ominoBoundaries.Left;
+				amountToMoveX = Randomizer.Random(maximumFallWidth + 1) - ominoBoundaries.Left;
 			}
 			else
 			{
@@ -1666,7 +1666,7 @@ namespace Quaronix.Flex
 		{
 			var dropInterval = this.dropInterval;
 			if (UsingInitialPieceManager())
-				dropInterval = TimeSpan.FromTicks(0);
+				dropInterval = TimeSpan.Zero;
 
 			if (gameTime.TotalGameTime - this.lastFallTime > dropInterval)
 			{

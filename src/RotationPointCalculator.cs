@@ -78,7 +78,7 @@ namespace Quaronix.Flex
                 // Here the roles turn around: the earlier points are the targets and this
                 // calculator's valid points are the choices, so the answer is always one of its
                 // own points.
-                return NearestFromList(dBestPoints.Select((item => { return item.ToVector2(); })), dValidPoints);
+                return NearestFromList(dBestPoints.Select(item => item.ToVector2()), dValidPoints);
               default:
                 throw new NotImplementedException(string.Format("The RotationCalculator.DBestPoints method doesn't implement the CalculatorMethod.{0} type.", this.SupportedMethod));
           }
@@ -113,7 +113,7 @@ namespace Quaronix.Flex
 			new Point(Math.Ceiling(dBestVector.X), Math.Floor(dBestVector.Y)),
 			new Point(Math.Floor(dBestVector.X), Math.Ceiling(dBestVector.Y)),
 			new Point(Math.Ceiling(dBestVector.X), Math.Ceiling(dBestVector.Y))
-		  }.Where(new Func<Point, bool>(this.DIsValidCorner)));
+		  }.Where(this.DIsValidCorner));
         }
 
         private static IEnumerable<Point> NearestFromList(Vector2 dBestVector, IEnumerable<Point> dValidPoints)

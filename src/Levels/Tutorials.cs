@@ -52,7 +52,7 @@ namespace Quaronix.Flex.Levels
         private static PositionedPiece[] SetupPieces(params PositionedItem<Template>[] positionedTemplates)
         {
             return positionedTemplates.Select(positionedTemplate =>
-                                              new PositionedPiece(positionedTemplate.Location, (Piece)generator.Build(positionedTemplate.Item))).ToArray();
+                                              new PositionedPiece(positionedTemplate.Location, generator.Build(positionedTemplate.Item))).ToArray();
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Quaronix.Flex.Levels
         /// </summary>
         private static PositionedPiece Build(int x, int y, Template template, int clockwiseRotations, bool flip)
         {
-            var piece = new PositionedPiece(new Point(x, y), (Piece)generator.Build(template));
+            var piece = new PositionedPiece(new Point(x, y), generator.Build(template));
             for (var rotationIndex = 0; rotationIndex < clockwiseRotations; rotationIndex++)
             {
                 piece.Item.Rotate(GameAction.Clockwise);

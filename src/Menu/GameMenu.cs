@@ -494,7 +494,7 @@ namespace Quaronix.Flex.Menu
                 // screen.
                 Rectangle boardRectangle = new Rectangle((int)x,
                     (int)((decimal)displayArea.Top - displayArea.Height * (1 - menuPortion) - lowerSplit),
-                    (int)(boardWidth * (2)), displayArea.Height);
+                    (int)(boardWidth * 2), displayArea.Height);
 
                 Board board = new Board(titleSettings, boardRectangle, this.spriteBatch, contentLoader, futureManager);
                 this.menuBoardList.Add(board);

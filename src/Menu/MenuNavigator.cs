@@ -253,7 +253,7 @@ namespace Quaronix.Flex.Menu
                 
                 // Height drawn, measured from the pane top, so the scroll area knows how far the
                 // description can scroll.
-                return (int)drawn.Bottom - displayRectangle.Top;
+                return drawn.Bottom - displayRectangle.Top;
             });
 
         }
