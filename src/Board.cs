@@ -257,8 +257,7 @@ namespace Quaronix.Flex
 		private bool CheckNewPieceFits()
 		{
 			var preventing = CheckForCollisions(activePiece, Enumerable.Empty<Piece>());
-			bool fits = (0 == preventing.Count);
-			return fits;
+			return 0 == preventing.Count;
 		}
 
 		private void InvalidateFallLocation()
@@ -334,8 +333,7 @@ namespace Quaronix.Flex
 				}
 			}
 
-			Point inStagingArea = new Point(amountToMoveX, amountToMoveY);
-			return inStagingArea;
+			return new Point(amountToMoveX, amountToMoveY);
 		}
 
 		/// <summary>
@@ -479,16 +477,14 @@ namespace Quaronix.Flex
 		{
 			var pt1 = GridPointCornerRectangle(new Point(0, targetHeight));
 			var pt2 = GridPointCornerRectangle(new Point(size.X, targetHeight));
-			var final = Rectangle.Union(pt1, pt2);
-			return final;
+			return Rectangle.Union(pt1, pt2);
 		}
 
 		private Rectangle GridLineVertical(int targetLeft)
 		{
 			var pt1 = GridPointCornerRectangle(new Point(targetLeft, 0));
 			var pt2 = GridPointCornerRectangle(new Point(targetLeft, size.Y));
-			var final = Rectangle.Union(pt1, pt2);
-			return final;
+			return Rectangle.Union(pt1, pt2);
 		}
 
 		public bool IsValleyVerticalD(Point dGridBetweenPoint)
@@ -935,8 +931,7 @@ namespace Quaronix.Flex
 		public List<IBlockingItem> CheckPreventingIfAdvanced(PositionedPiece pieceToCheckPreventing)
 		{
 			PositionedPiece copyOfPieceToAdvance = (PositionedPiece)pieceToCheckPreventing.ShallowClone();
-			List<IBlockingItem> preventing = MovePiece(new Point(0, 1), copyOfPieceToAdvance, new Piece[] { pieceToCheckPreventing.Item, copyOfPieceToAdvance.Item }, false);
-			return preventing;
+			return MovePiece(new Point(0, 1), copyOfPieceToAdvance, new Piece[] { pieceToCheckPreventing.Item, copyOfPieceToAdvance.Item }, false);
 		}
 
 		private List<IBlockingItem> MovePiece(Point moveAmount, PositionedPiece pieceToMove, bool isShadowPiece)
@@ -1057,7 +1052,7 @@ namespace Quaronix.Flex
 			{
 				Point moveAmount = GetMoveAmount(button);
 
-				var preventing = MovePiece(moveAmount, activePiece, false);
+				MovePiece(moveAmount, activePiece, false);
 			}
 			return GameMode.NoAction;
 		}
@@ -1394,8 +1389,7 @@ namespace Quaronix.Flex
 						if (!rowOccupied) { 
 							foreach (var ominoPair in this.currentBoardPieces) {
 								if (ominoPair.Enumerate().First().Location.Y < row) { // We don't know the highest piece; we just know the way the blocks are drawn we can just check the first one.
-									Point newLocation = new Point(ominoPair.Location.X, ominoPair.Location.Y + 1);
-									ominoPair.Location = newLocation;
+									ominoPair.Location = new Point(ominoPair.Location.X, ominoPair.Location.Y + 1);
 								}
 							}
 						}

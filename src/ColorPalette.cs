@@ -31,9 +31,7 @@ namespace Quaronix.Flex
 
         public Texture2D RandomTexture()
         {
-            var colorIndex = RandomColor();
-            var texture = GetTexture(colorIndex);
-            return texture;
+            return GetTexture(RandomColor());
         }
     }
 }

@@ -24,8 +24,7 @@ namespace Quaronix.Flex
 
             ProcessCartesians(inputState.Cartesians);
 
-            var gameMode = ProcessActions(inputState.Actions);
-            return gameMode;
+            return ProcessActions(inputState.Actions);
         }
 
         /// <summary>

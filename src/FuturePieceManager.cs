@@ -139,7 +139,6 @@ namespace Quaronix.Flex
             Piece newPiece = null;
             if (null != fixedPiecesToDropFirst)
             {
-                newPiece = null;
                 if (fixedPiecesToDropFirst.Count > 0)
                 {
                     newPiece = fixedPiecesToDropFirst.Dequeue();
@@ -204,8 +203,7 @@ namespace Quaronix.Flex
         {
             // Turns the piece clockwise 0 to 3 times, then flips it half the time.
             var flip = Randomizer.Random(new bool[] { true, false });
-            var rot = Randomizer.Random(4);
-            int i = rot;
+            int i = Randomizer.Random(4);
             while (i-- != 0)
             {
                 piece.Rotate(GameAction.Clockwise);
@@ -288,9 +286,8 @@ namespace Quaronix.Flex
 
             // Storage works first in, first out: the oldest stored piece comes out and the new one
             // goes to the back.
-            int indx = 0;
-            Piece temp = this.stored[indx];
-            this.stored.RemoveAt(indx);
+            Piece temp = this.stored[0];
+            this.stored.RemoveAt(0);
             this.stored.Add(pieceToStore);
             this.lastStored = temp;
             return temp;

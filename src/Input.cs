@@ -13,8 +13,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 
 namespace Quaronix.Flex
 {
-	using System;
-
 	public abstract class Input
 	{
 		public static Input CreateGamepad(GameSettings settings, PlayerIndex player)
@@ -72,10 +70,6 @@ namespace Quaronix.Flex
 			var curAction = (from mapping in isPressedFuncs
 							where mapping.Value.Any(r => r())
 							select mapping.Key).ToArray();
-			if (curAction.Any())
-			{
-				var curActionArr = curAction.ToArray();
-			}
 			return curAction;
 		}
 

@@ -81,8 +81,7 @@ namespace Quaronix.Flex
         private Point DDefaultRotationCenter(Quaronix.Flex.GameModes.GameSettings settings)
         {
             RotationPointCalculator calculator = new RotationPointCalculator(settings, this);
-            Point d = calculator.DCenter();
-            return d;
+            return calculator.DCenter();
         }
         
         /// <summary>
@@ -489,8 +488,7 @@ namespace Quaronix.Flex
 
             Point newCenter = Portion(boundaries, dDefaultRotationPoint, newPosition);
             RotationPointCalculator calculator = new RotationPointCalculator(settings, this);
-            Point result = calculator.DSpecified(newCenter);
-            dCurrentRotationPoint = result;
+            dCurrentRotationPoint = calculator.DSpecified(newCenter);
         }
 
         private static Point Portion(Rectangle boundaries, Point center, Vector2 analogAmount)

@@ -368,11 +368,9 @@ namespace Quaronix.Flex
 				{
 					next = new Block(palette);
 				}
-				var point = new PositionedItem<Block> (p, next);
-				blocks.Add(point);
+				blocks.Add(new PositionedItem<Block> (p, next));
 			}
-			var omino = new Omino(settings, UniquePieceId, template.Name, blocks);
-			return omino;
+			return new Omino(settings, UniquePieceId, template.Name, blocks);
 		}
 
 		#endregion

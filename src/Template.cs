@@ -63,8 +63,7 @@ namespace Quaronix.Flex
         /// </summary>
         public Template Flip()
         {
-            Template flipped = new Template(Name + "'", Points.Select(item => new Point(item.Y, item.X)));
-            return flipped;
+            return new Template(Name + "'", Points.Select(item => new Point(item.Y, item.X)));
         }
     }
 }

@@ -181,11 +181,7 @@ namespace Quaronix.Flex.GameModes
 					// container is still open to record its contents.
 					AddItem(displayName, action, delegate
 					{
-						GameSettings settings = new GameSettings();
-						StorageContainer loadContainer = container;
-						settings = Read(file, loadContainer);
-
-						return settings;
+						return Read(file, container);
 					});
 				}
 			}
