@@ -71,7 +71,7 @@ namespace Quaronix.Flex
 		{
 			// The boards are hidden while paused unless ShowBoardOnPause is set; the sidebars are
 			// still drawn.
-			if (!new GameMode[] { GameMode.Paused }.Contains(mode) || settings.ShowBoardOnPause)
+			if (mode != GameMode.Paused || settings.ShowBoardOnPause)
 			{
 				boards.ForEach(board => board.Draw());
 			}
@@ -112,7 +112,7 @@ namespace Quaronix.Flex
 					Texture2D texture = backgroundTextures[i];
 					Rectangle destination = texture.Bounds;
 					destination.Offset(x, y);
-					spriteBatch.Draw(texture, destination, new Microsoft.Xna.Framework.Color(50, 50, 50));
+					spriteBatch.Draw(texture, destination, new Color(50, 50, 50));
 					i++;
 				}
 			}
@@ -125,7 +125,7 @@ namespace Quaronix.Flex
 			bool stillPlaying = boards.Any(board => board.StillPlaying);
 			if (stillPlaying)
 			{
-				Dictionary<Microsoft.Xna.Framework.PlayerIndex, Input.InputState> inputStates = new Dictionary<Microsoft.Xna.Framework.PlayerIndex, Input.InputState>();
+				Dictionary<PlayerIndex, Input.InputState> inputStates = new Dictionary<PlayerIndex, Input.InputState>();
 				foreach (Input input in App.Instance.ActiveInputs)
 				{
 					// A true result from UpdateState pauses the game at once, before any board acts

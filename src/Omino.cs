@@ -20,19 +20,19 @@ namespace Quaronix.Flex
         private static ContentLoader contentLoader;
         private string name;
         private int id;
-        private Quaronix.Flex.GameModes.GameSettings settings;
+        private GameSettings settings;
 
         public static ContentLoader ContentLoader
         {
             set { contentLoader = value; }
         }
 
-        internal Omino(Quaronix.Flex.GameModes.GameSettings settings, int id, string name, IEnumerable<PositionedItem<Block>> initialBlocks)
+        internal Omino(GameSettings settings, int id, string name, IEnumerable<PositionedItem<Block>> initialBlocks)
             : this(settings, id, name, initialBlocks, null)
         {
         }
 
-        internal Omino(Quaronix.Flex.GameModes.GameSettings settings, int id, string name, Point middle)
+        internal Omino(GameSettings settings, int id, string name, Point middle)
             : this(settings, id, name, null, middle)
         {
         }
@@ -45,7 +45,7 @@ namespace Quaronix.Flex
         private Point dCurrentRotationPoint = Math.ImpossiblePoint;
         private List<PositionedItem<Block>> blocks = new List<PositionedItem<Block>>();
 
-        private Omino(Quaronix.Flex.GameModes.GameSettings settings, int id, string name, IEnumerable<PositionedItem<Block>> initialBlocks, Point? middle)
+        private Omino(GameSettings settings, int id, string name, IEnumerable<PositionedItem<Block>> initialBlocks, Point? middle)
         {
             this.name = name;
             this.id = id;
@@ -66,7 +66,7 @@ namespace Quaronix.Flex
             else { SetupMiddle(settings); }
         }
 
-        private void SetupMiddle(Quaronix.Flex.GameModes.GameSettings settings)
+        private void SetupMiddle(GameSettings settings)
         {
             // The pivot is computed from the blocks present now, so an omino built empty gets its
             // centre from no blocks.
@@ -78,7 +78,7 @@ namespace Quaronix.Flex
             dDefaultRotationPoint = middle;
         }
 
-        private Point DDefaultRotationCenter(Quaronix.Flex.GameModes.GameSettings settings)
+        private Point DDefaultRotationCenter(GameSettings settings)
         {
             RotationPointCalculator calculator = new RotationPointCalculator(settings, this);
             return calculator.DCenter();
@@ -102,8 +102,7 @@ namespace Quaronix.Flex
             // means two blocks of this omino meet there.
             Dictionary<Point, int> dBetweenPoints = new Dictionary<Point, int>();
             DateTime timing2 = DateTime.Now;
-            // The single-pass loops only scope each timed section; each body runs exactly once.
-            for (int stop = 0; stop < 1; stop++)
+            // Each braced block below is one timed section.
             {
                 foreach (PositionedItem<Block> block in blocks)
                 {
@@ -152,7 +151,6 @@ namespace Quaronix.Flex
             Quaronix.Flex.Performance.Timers.Set(Quaronix.Flex.Performance.TimerItem.CurrentPieceDrawBlocks, DateTime.Now - timing2);
             timing2 = DateTime.Now;
 
-            for (int stop = 0; stop < 1; stop++)
             {
                 if (board.Settings.Fall == FallStyle.PiecesFall)
                 {
@@ -195,7 +193,6 @@ namespace Quaronix.Flex
             Quaronix.Flex.Performance.Timers.Set(Quaronix.Flex.Performance.TimerItem.CurrentPieceDrawBetween, DateTime.Now - timing2);
             timing2 = DateTime.Now;
 
-            for (int stop = 0; stop < 1; stop++)
             {
                 if (this == board.ActivePiece && !isShadow)
                 {

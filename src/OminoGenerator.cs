@@ -265,7 +265,7 @@ namespace Quaronix.Flex
 		public void GenerateAllPieces(Pieces piecesToUse)
 		{
 			validTemplates.Clear();
-			if (Quaronix.Flex.GameModes.EasterEggs.ShouldDoValentinesDay(settings))
+			if (EasterEggs.ShouldDoValentinesDay(settings))
 			{
 				validTemplates.Add(
 					new Template("Heart Hexomino", new int[12] { 0, 0, 1, 0, -1, 0, 1, -1, -1, -1, 0, 1 })
