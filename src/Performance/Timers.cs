@@ -43,7 +43,7 @@ namespace Quaronix.Flex.Performance
                 {
                     // Shows the rate per second a timing allows: ticks are 100ns, so 10,000,000 /
                     // 250,000 ticks (25ms) prints 0040.
-                    builder.Append((10000000.0 / pair.Value.Ticks).ToString("0000"));
+                    builder.Append(((double)TimeSpan.TicksPerSecond / pair.Value.Ticks).ToString("0000"));
                 }
                 else
                 {
