@@ -178,7 +178,7 @@ namespace Quaronix.Flex.Menu
 
             // Built from the same menu settings and game as the rest of the menu, so tutorials
             // start from the current options.
-            IMenu TutorialMenu = Tutorials.Menu(Game, App.Instance.MenuSettings, contentLoader);
+            IMenu tutorialMenu = Tutorials.Menu(Game, App.Instance.MenuSettings, contentLoader);
 
             MenuCombiner help = new MenuCombiner(new ManualMenu(new IMenuItem[]{
                         gameControls,
@@ -394,7 +394,7 @@ namespace Quaronix.Flex.Menu
                 new MenuMenuItem(mainMenuText, "Options", control, 
                     "Flex is flexible! There are many options you can change here."),
 
-                new MenuMenuItem(mainMenuText, tutorialMenuText, TutorialMenu, "The tutorial teaches about some of the options in Flex."),
+                new MenuMenuItem(mainMenuText, tutorialMenuText, tutorialMenu, "The tutorial teaches about some of the options in Flex."),
 
                 new MenuMenuItem(mainMenuText, "Controls", controlMenu, "Sets up which controls are used, and how."),
                 
